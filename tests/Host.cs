@@ -85,6 +85,30 @@ namespace PRIRETIA.Tests
             }
         }
 
+        public static string TempFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "priretia-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        /// <summary>The event log folder of this test run, with the source registered by 002_EventLogRegistration.</summary>
+        public static readonly Lazy<string> EventLogFolder = new Lazy<string>(() =>
+        {
+            string folder = TempFolder();
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + folder);
+            Run(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EventLogRegistration.exe"), "", ("MONO_EVENTLOG_TYPE", "local:" + folder));
+            return folder;
+        });
+
+        public static string EventLogText()
+        {
+            var text = new System.Text.StringBuilder();
+            foreach (string file in Directory.GetFiles(EventLogFolder.Value, "*", SearchOption.AllDirectories))
+                text.Append(File.ReadAllText(file));
+            return text.ToString();
+        }
+
         public static string NewAddress() => "127.0.0." + Interlocked.Increment(ref nextAddress);
     }
 

@@ -6,7 +6,7 @@
 //    configure terminal / interface / [no] shutdown / [no] power-inline enable / end, paged with --More--.
 // State lives in memory and changes only through these protocols.
 // Usage: Switch --address 127.0.0.x [--username U] [--password P] [--ports N] [--mac PORT=MAC]...
-//        [--telnet on|off] [--ssh on|off] [--incompatible] [--legacy-schema] [--locked]
+//        [--telnet on|off] [--ssh on|off] [--incompatible] [--locked]
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
@@ -35,7 +35,6 @@ for (int i = 0; i < args.Length; i++)
         case "--telnet": state.TelnetOn = value == "on"; i++; break;
         case "--ssh": state.SshOn = value == "on"; i++; break;
         case "--incompatible": state.Incompatible = true; break;
-        case "--legacy-schema": state.LegacySchema = true; break;
         case "--locked": state.Locked = true; break;
         default: Console.Error.WriteLine("Unknown option " + args[i]); return 2;
     }
@@ -154,7 +153,7 @@ class Port
 class SwitchState
 {
     public string Username = "manager", Password = "friend";
-    public bool TelnetOn = true, SshOn = true, Incompatible, LegacySchema, Locked;
+    public bool TelnetOn = true, SshOn = true, Incompatible, Locked;
     public List<Port> Ports = new List<Port>();
     public List<(string Port, string Mac)> Macs = new List<(string, string)>();
 
@@ -170,12 +169,9 @@ class SwitchState
     /// <summary>The API schema: nodes with children name the paths the switch supports.</summary>
     public string Schema()
     {
-        const string ns = "https://github.com/alliedtelesis/apteryx";
         string nodes = "<NODE name=\"api\"><NODE name=\"interface\"><NODE name=\"*\" help=\"port\"><NODE name=\"enabled\" mode=\"rw\"/><NODE name=\"poe-enabled\" mode=\"rw\"/></NODE></NODE>"
             + (Incompatible ? "" : "<NODE name=\"service\"><NODE name=\"*\"><NODE name=\"enabled\" mode=\"rw\"/></NODE></NODE>") + "</NODE>";
-        return LegacySchema
-            ? "<?xml version=\"1.0\"?><MODULE>" + nodes.Replace("<NODE name=\"api\">", "<NODE xmlns=\"" + ns + "\" name=\"api\">") + "</MODULE>"
-            : "<?xml version=\"1.0\"?><MODULE xmlns=\"" + ns + "\">" + nodes + "</MODULE>";
+        return "<?xml version=\"1.0\"?><MODULE xmlns=\"https://github.com/alliedtelesis/apteryx\">" + nodes + "</MODULE>";
     }
 }
 
