@@ -48,6 +48,8 @@ namespace PRIRETIAHost
 
             ItemNode node = definition.ItemNodes[0];
             Application.EnableVisualStyles();
+            // As the VMS does, an exception from the plug-in is shown, not fatal.
+            Application.ThreadException += (s, e) => MessageBox.Show(e.Exception.Message, "Plug-in error");
             Application.Run(new HostForm(definition.Name + " - " + node.Name, node));
 
             foreach (var plugin in definition.BackgroundPlugins)
