@@ -119,7 +119,7 @@ namespace VideoOS.Platform
         public FQID MasterSite { get; set; } = new FQID(new ServerId("localhost"), Guid.NewGuid(), Guid.Empty);
         public FQID CurrentSite => MasterSite;
 
-        private readonly List<(MessageReceiver receiver, MessageIdFilter filter)> receivers = new List<(MessageReceiver, MessageIdFilter)>();
+        private readonly ReceiverList receivers = new ReceiverList();
 
         /// <summary>The host's log: written to standard error.</summary>
         public void Log(bool error, string source, string message, Exception ex)
@@ -127,30 +127,43 @@ namespace VideoOS.Platform
             Console.Error.WriteLine((error ? "ERROR " : "") + source + ": " + message + (ex == null ? "" : " " + ex.Message));
         }
 
-        public object RegisterReceiver(MessageReceiver receiver, MessageIdFilter filter)
-        {
-            var entry = (receiver, filter);
-            lock (receivers) receivers.Add(entry);
-            return entry;
-        }
+        public object RegisterReceiver(MessageReceiver receiver, MessageIdFilter filter) => receivers.Add(receiver, filter);
 
-        public void UnRegisterReceiver(object registration)
-        {
-            lock (receivers) receivers.Remove(((MessageReceiver, MessageIdFilter))registration);
-        }
+        public void UnRegisterReceiver(object registration) => receivers.Remove(registration);
 
         /// <summary>Delivers the message to each receiver registered for its id and collects their answers.</summary>
         public Collection<object> SendMessage(Message message)
         {
-            List<MessageReceiver> matching;
-            lock (receivers) matching = receivers.Where(r => r.filter.MessageId == message.MessageId).Select(r => r.receiver).ToList();
             var answers = new Collection<object>();
-            foreach (var receiver in matching)
+            foreach (var receiver in receivers.For(message.MessageId))
             {
                 object answer = receiver(message, null, null);
                 if (answer != null) answers.Add(answer);
             }
             return answers;
+        }
+    }
+
+    /// <summary>Receivers registered with a filter on the message id.</summary>
+    internal class ReceiverList
+    {
+        private readonly List<(MessageReceiver receiver, MessageIdFilter filter)> entries = new List<(MessageReceiver, MessageIdFilter)>();
+
+        public object Add(MessageReceiver receiver, MessageIdFilter filter)
+        {
+            var entry = (receiver, filter);
+            lock (entries) entries.Add(entry);
+            return entry;
+        }
+
+        public void Remove(object registration)
+        {
+            lock (entries) entries.Remove(((MessageReceiver, MessageIdFilter))registration);
+        }
+
+        public List<MessageReceiver> For(string messageId)
+        {
+            lock (entries) return entries.Where(e => e.filter.MessageId == messageId).Select(e => e.receiver).ToList();
         }
     }
 
@@ -321,25 +334,15 @@ namespace VideoOS.Platform.Messaging
     /// <summary>Message passing between the site's programs; here they share one process.</summary>
     public class MessageCommunication
     {
-        private readonly List<(MessageReceiver receiver, CommunicationIdFilter filter)> filters = new List<(MessageReceiver, CommunicationIdFilter)>();
+        private readonly ReceiverList filters = new ReceiverList();
 
-        public object RegisterCommunicationFilter(MessageReceiver receiver, CommunicationIdFilter filter)
-        {
-            var entry = (receiver, filter);
-            lock (filters) filters.Add(entry);
-            return entry;
-        }
+        public object RegisterCommunicationFilter(MessageReceiver receiver, CommunicationIdFilter filter) => filters.Add(receiver, filter);
 
-        public void UnRegisterCommunicationFilter(object registration)
-        {
-            lock (filters) filters.Remove(((MessageReceiver, CommunicationIdFilter))registration);
-        }
+        public void UnRegisterCommunicationFilter(object registration) => filters.Remove(registration);
 
         public void TransmitMessage(Message message, FQID destination, FQID sender, FQID related)
         {
-            List<MessageReceiver> matching;
-            lock (filters) matching = filters.Where(f => f.filter.MessageId == message.MessageId).Select(f => f.receiver).ToList();
-            foreach (var receiver in matching) receiver(message, destination, sender);
+            foreach (var receiver in filters.For(message.MessageId)) receiver(message, destination, sender);
         }
     }
 }

@@ -192,7 +192,7 @@ namespace PRIRETIA.SwitchInterface
         /// </summary>
         private void LoginTest(PRIRETIASwitchAction action, Credentials c)
         {
-            (ReturnCodes.Codes code, string body) = RestClient.Request("GET", c.Address, SchemaPath, c.Username, c.Password, null, c.TimeoutMs);
+            (ReturnCodes.Codes code, _) = RestClient.Request("GET", c.Address, SchemaPath, c.Username, c.Password, null, c.TimeoutMs);
             if (code != ReturnCodes.Codes.Success)
             {
                 action.Result = HttpFailure(code);
@@ -215,7 +215,7 @@ namespace PRIRETIA.SwitchInterface
         private bool EnableCliService(PRIRETIASwitchAction action, Credentials c)
         {
             string service = (c.Mode == "SSH") ? "ssh" : "telnet";
-            (ReturnCodes.Codes code, string body) = RestClient.Request("PUT", c.Address, ServicePath + service, c.Username, c.Password, "{\"enabled\":1}", c.TimeoutMs);
+            (ReturnCodes.Codes code, _) = RestClient.Request("PUT", c.Address, ServicePath + service, c.Username, c.Password, "{\"enabled\":1}", c.TimeoutMs);
             if (code == ReturnCodes.Codes.Success)
                 return true;
 
@@ -241,7 +241,7 @@ namespace PRIRETIA.SwitchInterface
             {
                 cli = (c.Mode == "SSH") ? (CliConnection)new SshConnection(c.Address, 22) : new TelnetConnection(c.Address, 23);
                 cli.Login(c.Username, c.Password, c.TimeoutMs);
-                if (cli.Read(out string s, new[] { PromptPattern, LoginFailedPattern }, c.TimeoutMs) == 0)
+                if (cli.Read(out _, new[] { PromptPattern, LoginFailedPattern }, c.TimeoutMs) == 0)
                     return cli;
                 Logger.Error(c.Mode + " login to " + c.Address + " refused");
             }
