@@ -89,6 +89,13 @@ namespace PRIRETIA.Tests
                 new[] { "textBoxSwitchName", "textBoxIPAddress", "textBoxUsername", "textBoxPassword", "AllowedRoleComboBox" }.Select(n => control.Controls.Find(n, true).Single().Text));
             Assert.True(Find<RadioButton>("UseSSHButton").Checked);
 
+            // Add while a switch is shown starts from empty settings, not the shown switch's.
+            Item added = manager.CreateItem(null, new FQID(EnvironmentManager.Instance.MasterSite.ServerId, Guid.NewGuid(), definition.ItemNodes[0].Kind));
+            Assert.Equal(new[] { "", "", "", "Everybody" },
+                new[] { "textBoxIPAddress", "textBoxUsername", "textBoxPassword", "AllowedRoleComboBox" }.Select(n => control.Controls.Find(n, true).Single().Text));
+            Assert.True(Find<RadioButton>("UseTelnetButton").Checked);
+            manager.DeleteItem(added);
+
             manager.DeleteItem(stored);
             Assert.DoesNotContain(manager.GetItems(), i => i.FQID.Equals(item.FQID));
         }

@@ -16,7 +16,7 @@ namespace VideoOS.Platform
 
     public static class Kind
     {
-        public static readonly Guid Camera = new Guid("5135ba21-f1dc-4321-806a-6ce2017343c0");
+        public static readonly Guid Camera = new Guid("8113d916-964a-4b9e-9b8b-e0085ce325b6");
     }
 
     public class ServerId

@@ -45,6 +45,8 @@ namespace PRIRETIA.Admin
         public override void FillUserControl(Item item)
         {
             CurrentItem = item;
+            // FillContent sets only the fields the item holds, so the control is cleared first.
+            _userControl?.ClearContent();
             _userControl?.FillContent(item);
         }
 
@@ -72,6 +74,7 @@ namespace PRIRETIA.Admin
         public override Item CreateItem(Item parentItem, FQID suggestedFQID)
         {
             CurrentItem = new Item(suggestedFQID, "Enter a name");
+            _userControl?.ClearContent();
             _userControl?.FillContent(CurrentItem);
             Configuration.Instance.SaveItemConfiguration(PRIRETIADefinition.PRIRETIAPluginId, CurrentItem);
             return CurrentItem;
