@@ -55,6 +55,14 @@ namespace PRIRETIA.Tests
             Host.PumpUntil(() => Find<Button>("RefreshButton").Text == "Refresh Table" || Find<Label>("ErrorMessageLabel").Visible);
         }
 
+        static void Assign(Item camera, string switchName, string port)
+        {
+            var assigned = Configuration.Instance.GetAssociatedProperties(camera, PRIRETIADefinition.PRIRETIATabPluginId);
+            assigned.Properties["SwitchName"] = switchName;
+            assigned.Properties["SwitchPort"] = port;
+            Configuration.Instance.SaveAssociatedProperties(assigned);
+        }
+
         static string[] Assignment(Item camera)
         {
             var properties = Configuration.Instance.GetAssociatedProperties(camera, PRIRETIADefinition.PRIRETIATabPluginId).Properties;
@@ -67,6 +75,8 @@ namespace PRIRETIA.Tests
             Host.AddRole("Operators", "ROLE-OPS-1");
             bool unsaved = false;
             manager.UserChanged += (s, e) => unsaved = true;
+            Item camera = Host.AddCamera("Entrance", "cc:00:00:00:00:01");
+            Assign(camera, "Core", "port1.0.1");
 
             Item item = AddSwitch("Core", "127.0.0.200", "s3cret");
             Find<RadioButton>("UseSSHButton").Checked = true;
@@ -89,6 +99,11 @@ namespace PRIRETIA.Tests
                 new[] { "textBoxSwitchName", "textBoxIPAddress", "textBoxUsername", "textBoxPassword", "AllowedRoleComboBox" }.Select(n => control.Controls.Find(n, true).Single().Text));
             Assert.True(Find<RadioButton>("UseSSHButton").Checked);
 
+            // A rename with no port query in this session still moves the switch's cameras.
+            Find<TextBox>("textBoxSwitchName").Text = "Core North";
+            manager.ValidateAndSaveUserControl();
+            Assert.Equal(new[] { "Core North", "port1.0.1" }, Assignment(camera));
+
             // Add while a switch is shown starts from empty settings, not the shown switch's.
             Item added = manager.CreateItem(null, new FQID(EnvironmentManager.Instance.MasterSite.ServerId, Guid.NewGuid(), definition.ItemNodes[0].Kind));
             Assert.Equal(new[] { "", "", "", "Everybody" },
@@ -109,10 +124,7 @@ namespace PRIRETIA.Tests
             {
                 Item configured = Host.AddCamera("Configured " + mode, "aa:00:00:00:00:99");
                 Host.AddCamera("Discovered " + mode, "AA-00-00-00-0" + mode.Length + "-04");
-                var assigned = Configuration.Instance.GetAssociatedProperties(configured, PRIRETIADefinition.PRIRETIATabPluginId);
-                assigned.Properties["SwitchName"] = "Ports " + mode;
-                assigned.Properties["SwitchPort"] = "port1.0.2";
-                Configuration.Instance.SaveAssociatedProperties(assigned);
+                Assign(configured, "Ports " + mode, "port1.0.2");
 
                 AddSwitch("Ports " + mode, sw.Address);
                 (mode == "SSH" ? Find<RadioButton>("UseSSHButton") : Find<RadioButton>("UseTelnetButton")).Checked = true;

@@ -294,7 +294,7 @@ namespace PRIRETIA.Admin
         internal void UpdateCamera(string cameraName, string switchName, string switchPort)
         {
 
-            // allCameras is null until the first FindPorts, in which case nothing is written.
+            // allCameras is null until the first FindPorts or rename, in which case nothing is written.
             if (allCameras == null)
             {
                 return;
@@ -318,9 +318,11 @@ namespace PRIRETIA.Admin
 
         internal void RenameSwitchForAllCameras(string oldSwitchName, string newSwitchName)
         {
+            // Without a port query in this session the camera list is loaded here.
             if (allCameras == null)
             {
-                return;
+                allCameras = new List<Item>();
+                Utilities.FindLeafNodes(Configuration.Instance.GetItemsByKind(Kind.Camera), ref allCameras);
             }
 
             foreach (Item camera in allCameras)
@@ -335,9 +337,9 @@ namespace PRIRETIA.Admin
                     if (assignedToSwitch == newSwitchName)
                     {
                         string cameraPort;
-                        // selectedPoePorts is non-null here because allCameras is only ever
-                        // created in FindPorts, which creates both.
-                        if (cameraProps.Properties.TryGetValue("SwitchPort", out cameraPort) && selectedPoePorts.TryGetValue(cameraPort, out string assignedToCamera))
+                        // selectedPoePorts is null until the first FindPorts; then no port is
+                        // selected for another camera.
+                        if (cameraProps.Properties.TryGetValue("SwitchPort", out cameraPort) && (selectedPoePorts != null) && selectedPoePorts.TryGetValue(cameraPort, out string assignedToCamera))
                         {
                             if ((assignedToCamera != "") && (assignedToCamera != camera.Name))
                             {
@@ -619,7 +621,7 @@ namespace PRIRETIA.Admin
             properties.SwitchProperties.Clear();
             properties.SwitchProperties.Add("Username", Username);
             properties.SwitchProperties.Add("Password", Password);
-            properties.SwitchProperties.Add("ConnectionMode", ConnectionMode);
+            properties.SwitchProperties.Add("ConnectionMode", mode);
             // ConnectionMode is the only entry marked changed; the credentials travel with it. The
             // reply goes to LoginTestCallback as a "saveSwitch" action, which decides the retry
             // wording.
