@@ -93,9 +93,9 @@ namespace CliInterface
 
                 if (fieldSeparator != (char)0)
                 {
-                    // Only the text up to a second separator is kept, so a value containing the
-                    // separator is cut short.
-                    var keyValue = l.Split(new[] { fieldSeparator });
+                    // Split at the first separator only, so a value containing the separator is
+                    // kept whole.
+                    var keyValue = l.Split(new[] { fieldSeparator }, 2);
                     if (keyValue.Length > 1)
                     {
                         string key = keyValue[0].Trim();
@@ -184,15 +184,15 @@ namespace CliInterface
                             int Length = l.Length;
                             if (pos < Length)
                             {
-                                // Values starting past the end of a short line, or cut by it, come
-                                // out empty rather than throwing.
+                                // Values starting past the end of a short line come out empty rather
+                                // than throwing; one cut by it keeps the text that is there.
                                 if (len < 0)
                                 {
                                     value = l.Substring(pos);
                                 }
-                                else if (pos + len <= Length)
+                                else
                                 {
-                                    value = l.Substring(pos, len);
+                                    value = l.Substring(pos, System.Math.Min(len, Length - pos));
                                 }
                             }
 

@@ -63,7 +63,7 @@ namespace CliInterface
             // Writes are silently dropped once the socket is closed.
             if (!tcpSocket.Connected) return;
 
-            byte[] buf = System.Text.Encoding.ASCII.GetBytes((cmd).Replace("\0xFF", "\0xFF\0xFF"));
+            byte[] buf = System.Text.Encoding.GetEncoding(28591).GetBytes((cmd).Replace("\u00FF", "\u00FF\u00FF"));
             tcpSocket.GetStream().Write(buf, 0, buf.Length);
         }
 
@@ -139,9 +139,10 @@ namespace CliInterface
                     // check for More prompt
                     if (lastLine.LastIndexOf("--More--") >= 0)
                     {
-                        // Drops the More prompt line and sends a space for the next page; the
-                        // retry count resets so long paged output does not time out.
-                        sb.Append(data.Substring(0, lastSeperator));
+                        // Drops the More prompt line (the whole burst when it is the prompt alone)
+                        // and sends a space for the next page; the retry count resets so long paged
+                        // output does not time out.
+                        sb.Append(data.Substring(0, Math.Max(lastSeperator, 0)));
                         Write(" ");
                         nTries = 0;
                     }
@@ -196,10 +197,7 @@ namespace CliInterface
 
         public override void Close()
         {
-            if (tcpSocket.Connected)
-            {
-                tcpSocket.Close();
-            }
+            tcpSocket.Close();
         }
 
         public override bool IsConnected => tcpSocket.Connected;

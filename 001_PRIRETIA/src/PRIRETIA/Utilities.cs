@@ -174,7 +174,7 @@ namespace PRIRETIA
 				{
 					rd = String.Compare(ma.Groups[1].Value, mb.Groups[1].Value);			// Letter
 					if (rd != 0) { return rd; }
-					rd = String.CompareOrdinal(ma.Groups[2].Value, mb.Groups[2].Value);			// First number after letter
+					rd = Int32.Parse(ma.Groups[2].Value).CompareTo(Int32.Parse(mb.Groups[2].Value));	// First number after letter
 					if (rd != 0) { return rd; }
 					int i;
 					for (i = 0; i < ma.Groups[4].Captures.Count; i++)							// Compare ".n" type parts

@@ -65,7 +65,7 @@ namespace ValviLia
         }
 
         /// <summary>
-        /// Marks optional entries as present only when they are also required; missing required
+        /// Marks optional entries as present when the switch supports them; missing required
         /// paths are logged and make the result false.
         /// </summary>
         public static bool CheckCompatibility(List<string> supportedList, List<string> requiredList, Dictionary<string, bool> optionalList)
@@ -79,10 +79,13 @@ namespace ValviLia
                     Logger.Error("Required API not found: " + expectedProperty);
                     isCompatible = false;
                 }
+            }
 
-                if (optionalList.ContainsKey(expectedProperty))
+            foreach (string optionalProperty in new List<string>(optionalList.Keys))
+            {
+                if (supportedList.Contains(optionalProperty))
                 {
-                    optionalList[expectedProperty] = true;
+                    optionalList[optionalProperty] = true;
                 }
             }
 

@@ -171,7 +171,7 @@ namespace PRIRETIA.SwitchInterface
 			PortPropertiesTable.Clear();
 			foreach (KeyValuePair<string, PRIRETIASwitchPortProperties> p in _other.PortPropertiesTable)
 			{
-				PRIRETIASwitchPortProperties newPort = p.Value.DeepCopy();
+				PRIRETIASwitchPortProperties newPort = p.Value?.DeepCopy();
 				PortPropertiesTable.Add(p.Key, newPort);
 			}
 		}
