@@ -85,7 +85,7 @@ namespace PRIRETIA.Tests
         }
 
         [Fact]
-        public void TelnetReadTurnsThePageWhenTheMorePromptArrivesAlone()
+        public async Task TelnetReadTurnsThePageWhenTheMorePromptArrivesAlone()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -105,7 +105,7 @@ namespace PRIRETIA.Tests
             Assert.Equal(0, cli.Read(out string text, "#$", 2000));
             Assert.Contains("port1.0.9", text);
             cli.Close();
-            server.Wait(5000);
+            await server;
             listener.Stop();
         }
 
