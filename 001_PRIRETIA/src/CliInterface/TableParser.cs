@@ -192,7 +192,7 @@ namespace CliInterface
                                 }
                                 else
                                 {
-                                    value = l.Substring(pos, System.Math.Min(len, Length - pos));
+                                    value = l.Substring(pos, Math.Min(len, Length - pos));
                                 }
                             }
 
