@@ -63,7 +63,7 @@ namespace CliInterface
             // Writes are silently dropped once the socket is closed.
             if (!tcpSocket.Connected) return;
 
-            byte[] buf = System.Text.Encoding.GetEncoding(28591).GetBytes((cmd).Replace("\u00FF", "\u00FF\u00FF"));
+            byte[] buf = Encoding.GetEncoding(28591).GetBytes(cmd.Replace("\u00FF", "\u00FF\u00FF"));
             tcpSocket.GetStream().Write(buf, 0, buf.Length);
         }
 
@@ -211,7 +211,7 @@ namespace CliInterface
                 //read a character
                 int c = tcpSocket.GetStream().ReadByte();
                 if (c == -1) { continue; }
-                if (c == 255)   // handle telnet command 
+                if (c == (int)Verbs.IAC)   // handle telnet command 
                 {
                     // read command
                     int command = tcpSocket.GetStream().ReadByte();
@@ -235,7 +235,7 @@ namespace CliInterface
                                 tcpSocket.GetStream().WriteByte((byte)option);
                             }
                         }
-                        else if (command == 255)
+                        else if (command == (int)Verbs.IAC)
                         {
                             // literal IAC = 255 escaped, so append char 255 to string
                             sb.Append((char)command);
