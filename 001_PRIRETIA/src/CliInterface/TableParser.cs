@@ -59,17 +59,17 @@ namespace CliInterface
             {
                 int pos = positions[i];
 
-                int Length = -1;
+                int width = -1;
                 if (i < positions.Count - 1)
                 {
                     // Width stops one column short of the next header, assuming at least one space
                     // between columns, e.g. headers at 0 and 8 give width 7.
-                    Length = positions[i + 1] - pos - 1;
+                    width = positions[i + 1] - pos - 1;
                 }
 
-                string own = fieldPositions[pos];
+                string field = fieldPositions[pos];
 
-                tableFieldColumns.Add(own, new ValueTuple<int, int>(pos, Length));
+                tableFieldColumns.Add(field, new ValueTuple<int, int>(pos, width));
             }
 
             return true;
@@ -181,8 +181,7 @@ namespace CliInterface
 
                             string value = "";
 
-                            int Length = l.Length;
-                            if (pos < Length)
+                            if (pos < l.Length)
                             {
                                 // Values starting past the end of a short line come out empty rather
                                 // than throwing; one cut by it keeps the text that is there.
@@ -192,7 +191,7 @@ namespace CliInterface
                                 }
                                 else
                                 {
-                                    value = l.Substring(pos, Math.Min(len, Length - pos));
+                                    value = l.Substring(pos, Math.Min(len, l.Length - pos));
                                 }
                             }
 
