@@ -92,7 +92,7 @@ namespace PRIRETIA.Tests
             return folder;
         }
 
-        /// <summary>The event log folder of this test run, with the source registered by 002_EventLogRegistration.</summary>
+        /// <summary>The event log folder of this test run, with the source registered by EventLogRegistration.</summary>
         public static readonly Lazy<string> EventLogFolder = new Lazy<string>(() =>
         {
             string folder = TempFolder();

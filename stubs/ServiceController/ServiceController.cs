@@ -1,5 +1,5 @@
 // Stand-in for System.ServiceProcess.ServiceController on machines without Windows services (Mono's
-// throws NotImplementedException). Only the members 003_ProcessServices calls. Each service is a file,
+// throws NotImplementedException). Only the members ProcessServices calls. Each service is a file,
 // named after the service, in the folder that the environment variable SERVICES_STATE_DIR names; the
 // file holds the service's status (Running, Stopped, Paused, ...).
 using System.IO;

@@ -8,7 +8,7 @@ namespace PRIRETIA.Background
 {
     /// <summary>
     /// Event Server plug-in: receives the messages Utilities.EventServerLog transmits and writes them to
-    /// the event log under the source that 002_EventLogRegistration registers.
+    /// the event log under the source that EventLogRegistration registers.
     /// </summary>
     public class PRIRETIABackgroundPlugin : BackgroundPlugin
     {
